@@ -6,7 +6,6 @@ namespace BepInEx {
     public class BaseUnityPlugin : MonoBehaviour {
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute {
         public BepInPlugin(string GUID, string Name, string Version) {
         }

@@ -16,7 +16,7 @@ namespace UnityEngine {
 
         public Transform transform => gameObject.transform;
 
-        public override string name { get => gameObject.name; set => gameObject.name = value; }
+        public override string name => gameObject.name;
     }
 
     public class MonoBehaviour : Component {
