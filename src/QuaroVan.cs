@@ -32,7 +32,7 @@ namespace QuaroVan {
 
 
         [HarmonyPatch(typeof(ZNetScene), "Awake")]
-        public static class ZNetScene_Awake_Path {
+        public static class ZNetScene_Awake_Patch {
             /// <summary>
             /// Runs before ZNetScene.Awake itself, so the basket is already in m_prefabs when the
             /// scene processes that list.
