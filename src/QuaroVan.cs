@@ -12,7 +12,7 @@ namespace QuaroVan {
         public const string PluginGUID = "brivovel.beldevio.QuaroVan";
         public const string PluginName = "QuaroVan";
         public const string PluginVersion = "1.0.1";
-        private readonly Harmony harmony = new Harmony("brivovel.beldevio.QuaroVan");
+        private readonly Harmony harmony = new Harmony(PluginGUID);
 
         private static AssetBundle assetBundle;
         public static GameObject oreBasket;
