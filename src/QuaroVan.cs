@@ -141,14 +141,13 @@ namespace QuaroVan {
             if (container == null)
                 return;
             // Skips the tick while the network view is not valid.
-            if (container != null && znet.IsValid()) {
+            if (znet.IsValid()) {
                 if (inventory == null) {
                     inventory = container.m_inventory;
                 }
                 if (inventory != null) {
-                    List<ItemDrop.ItemData> items = new List<ItemDrop.ItemData>();
-                    items = inventory.GetAllItems();
-                    var count = items.Count();
+                    List<ItemDrop.ItemData> items = inventory.GetAllItems();
+                    var count = items.Count;
                     // Every model is hidden each tick before the current items are shown again, so
                     // removed items disappear from the shelf.
                     for (var i = 0; i < activePotions.Length; i++) {
@@ -164,7 +163,7 @@ namespace QuaroVan {
                             // to slot 2 and the last to slot 0. The item count must not exceed the
                             // number of "slot" children or 24, or the index goes out of range.
                             int index = count - v;
-                            checkSlot(shelfSlots[count - v], item.m_dropPrefab.name, index);
+                            checkSlot(shelfSlots[index], item.m_dropPrefab.name, index);
                             v++;
                         }
                     }
