@@ -115,7 +115,7 @@ namespace QuaroVan {
         public Inventory inventory;
         public int prevAmount = 0;
         public List<GameObject> shelfSlots = new List<GameObject>();
-        public GameObject[] activePotions = new GameObject[24];
+        public GameObject[] activeModels = new GameObject[24];
 
         void Start() {
             piece = gameObject.GetComponent<Piece>();
@@ -150,10 +150,10 @@ namespace QuaroVan {
                     var count = items.Count;
                     // Every model is hidden each tick before the current items are shown again, so
                     // removed items disappear from the shelf.
-                    for (var i = 0; i < activePotions.Length; i++) {
-                        if (activePotions[i] != null) {
-                            activePotions[i].SetActive(false);
-                            activePotions[i] = null;
+                    for (var i = 0; i < activeModels.Length; i++) {
+                        if (activeModels[i] != null) {
+                            activeModels[i].SetActive(false);
+                            activeModels[i] = null;
                         }
                     }
                     if (count > 0) {
@@ -172,30 +172,30 @@ namespace QuaroVan {
         }
 
         void checkSlot(GameObject slot, string name, int index) {
-            //if potion already displayed, return
-            if (activePotions[index] != null && activePotions[index].name == name) {
+            //if model already displayed, return
+            if (activeModels[index] != null && activeModels[index].name == name) {
 
                 return;
             }
 
-            //check if potion is in that slot
+            //check if the slot has that model
             Transform trans = slot.transform.Find(name);
 
             //if slot is empty, return
             if (trans == null) {
 
-                if (activePotions[index] != null) { // Clear previous if slot is empty
-                    activePotions[index].SetActive(false);
-                    activePotions[index] = null;
+                if (activeModels[index] != null) { // Clear previous if slot is empty
+                    activeModels[index].SetActive(false);
+                    activeModels[index] = null;
                 }
                 return;
             }
 
-            if (activePotions[index] != null) {
-                activePotions[index].SetActive(false);
+            if (activeModels[index] != null) {
+                activeModels[index].SetActive(false);
             }
-            activePotions[index] = trans.gameObject;
-            activePotions[index].SetActive(true);
+            activeModels[index] = trans.gameObject;
+            activeModels[index].SetActive(true);
         }
     }
 }
